@@ -24,9 +24,9 @@ internal sealed class CategoryLogger(
 {
     public IDisposable? BeginScope<TState>(TState inState) where TState : notnull
     {
-        // The passed state is ignored; the scope always carries the fixed identity keys, with
-        // topic and source context both set to the category.
-        return AsyncScope.Begin(new Dictionary<string, object>
+        // The scope carries the fixed identity keys, with topic and source context both set to the
+        // category, and the state's key/value pairs; an identity key keeps its value.
+        var items = new Dictionary<string, object>
         {
             [AsyncScope.SourceContextKey] = category,
             [AsyncScope.ApplicationNameKey] = appName,
@@ -34,7 +34,11 @@ internal sealed class CategoryLogger(
             [AsyncScope.EnvironmentKey] = envName,
             [AsyncScope.DeviceKey] = devName ?? "",
             [AsyncScope.TopicKey] = category
-        });
+        };
+        if (inState is IEnumerable<KeyValuePair<string, object?>> pairs)
+            foreach (var (key, value) in pairs)
+                items.TryAdd(key, value!);
+        return AsyncScope.Begin(items);
     }
 
     public bool IsEnabled(LogLevel logLevel)
@@ -92,7 +96,7 @@ internal sealed class CategoryLogger(
         }
     }
 
-    private static Dictionary<string, string>? BuildProperties()
+    private static Dictionary<string, string?>? BuildProperties()
     {
         if (!AsyncScope.TryGetCurrent(out var items))
             return null;
@@ -111,6 +115,7 @@ internal sealed class CategoryLogger(
             AsyncScope.UnitKey
         };
 
-        return null;
+        return items.Where(pair => !excludedKeys.Contains(pair.Key))
+            .ToDictionary(pair => pair.Key, pair => pair.Value?.ToString());
     }
 }

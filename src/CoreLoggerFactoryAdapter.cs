@@ -72,8 +72,8 @@ public sealed class CoreLoggerFactoryAdapter : ILoggerFactory
                     break;
 
                 case LogLevel.Warning:
-                    // Warning, Information and Debug entries drop the exception, since those
-                    // methods take none.
+                    // Warning, Information, Debug and Trace entries drop the exception, since
+                    // those methods take none.
                     _inner.Warn(message);
                     break;
 
@@ -82,10 +82,11 @@ public sealed class CoreLoggerFactoryAdapter : ILoggerFactory
                     break;
 
                 case LogLevel.Debug:
-                // Trace is logged at Debug level, so trace-level filtering downstream never sees
-                // these entries as trace.
-                case LogLevel.Trace:
                     _inner.Debug(message);
+                    break;
+
+                case LogLevel.Trace:
+                    _inner.Trace(message);
                     break;
             }
         }

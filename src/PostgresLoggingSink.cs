@@ -25,7 +25,7 @@ public class PostgresLoggingSink : ILogEventSink
     private readonly IFormatProvider? _formatProvider;
     private readonly string _tableName;
     /// <summary>
-    /// Set once the first successful write path runs; not synchronized, so concurrent first writes
+    /// Set once making the table succeeded; not synchronized, so concurrent first writes
     /// may each run the idempotent CREATE IF NOT EXISTS.
     /// </summary>
     private bool _tableInitialized;
@@ -57,10 +57,9 @@ public class PostgresLoggingSink : ILogEventSink
             // Ensure table exists on first write
             if (!_tableInitialized)
             {
-                // EnsureTableExists swallows its own errors, so the flag is set even when creation
-                // failed and it is not retried; the insert below then fails and reports per event.
-                EnsureTableExists();
-                _tableInitialized = true;
+                // EnsureTableExists swallows its own errors, so the flag is set only once creation
+                // succeeded; after a failure the next event tries again.
+                _tableInitialized = EnsureTableExists();
             }
 
             // A new connection per event; Npgsql connection pooling keeps this from opening a
@@ -126,17 +125,18 @@ public class PostgresLoggingSink : ILogEventSink
 
     /// <summary>
     /// Creates the table and its indexes; every statement uses IF NOT EXISTS, so running against an
-    /// existing table is harmless.
+    /// existing table is harmless. False when creation failed.
     /// </summary>
-    private void EnsureTableExists()
+    internal bool EnsureTableExists()
     {
         try
         {
             using var connection = new NpgsqlConnection(_connectionString);
             connection.Open();
 
-            // Index names embed the table name, so a dotted schema-qualified name yields a dotted
-            // index name that PostgreSQL may reject, and the whole batch may fail.
+            // Index names embed the table name with its dots as underscores, since an index name
+            // cannot be schema-qualified.
+            var indexPrefix = _tableName.Replace('.', '_');
             var sql = $@"
                 CREATE TABLE IF NOT EXISTS {_tableName} (
                     id BIGSERIAL PRIMARY KEY,
@@ -158,21 +158,23 @@ public class PostgresLoggingSink : ILogEventSink
                     properties JSONB
                 );
 
-                CREATE INDEX IF NOT EXISTS idx_{_tableName}_timestamps ON {_tableName} (timestamp DESC);
-                CREATE INDEX IF NOT EXISTS idx_{_tableName}_level_timestamp ON {_tableName} (level, timestamp DESC);
-                CREATE INDEX IF NOT EXISTS idx_{_tableName}_correlation_id ON {_tableName} (correlation_id) WHERE correlation_id IS NOT NULL;
-                CREATE INDEX IF NOT EXISTS idx_{_tableName}_request_id ON {_tableName} (request_id) WHERE request_id IS NOT NULL;
-                CREATE INDEX IF NOT EXISTS idx_{_tableName}_trace_id ON {_tableName} (trace_id) WHERE trace_id IS NOT NULL;
-                CREATE INDEX IF NOT EXISTS idx_{_tableName}_application ON {_tableName} (application_name) WHERE application_name IS NOT NULL;
-                CREATE INDEX IF NOT EXISTS idx_{_tableName}_properties ON {_tableName} USING GIN (properties);
+                CREATE INDEX IF NOT EXISTS idx_{indexPrefix}_timestamps ON {_tableName} (timestamp DESC);
+                CREATE INDEX IF NOT EXISTS idx_{indexPrefix}_level_timestamp ON {_tableName} (level, timestamp DESC);
+                CREATE INDEX IF NOT EXISTS idx_{indexPrefix}_correlation_id ON {_tableName} (correlation_id) WHERE correlation_id IS NOT NULL;
+                CREATE INDEX IF NOT EXISTS idx_{indexPrefix}_request_id ON {_tableName} (request_id) WHERE request_id IS NOT NULL;
+                CREATE INDEX IF NOT EXISTS idx_{indexPrefix}_trace_id ON {_tableName} (trace_id) WHERE trace_id IS NOT NULL;
+                CREATE INDEX IF NOT EXISTS idx_{indexPrefix}_application ON {_tableName} (application_name) WHERE application_name IS NOT NULL;
+                CREATE INDEX IF NOT EXISTS idx_{indexPrefix}_properties ON {_tableName} USING GIN (properties);
             ";
 
             using var command = new NpgsqlCommand(sql, connection);
             command.ExecuteNonQuery();
+            return true;
         }
         catch (Exception ex)
         {
             Console.Error.WriteLine($"[Serilog PostgreSQL Sink] Failed to create log table: {ex.Message}");
+            return false;
         }
     }
 

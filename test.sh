@@ -20,4 +20,5 @@ psql_admin "DROP DATABASE IF EXISTS core_logging_test"
 psql_admin "CREATE DATABASE core_logging_test OWNER core_logging"
 
 export CORE_LOGGING_TEST_PG="Host=localhost;Port=$port;Username=core_logging;Password=core_logging;Database=core_logging_test"
-dotnet test Core.Logging.slnx
+dotnet build Core.Logging.slnx
+dotnet test Core.Logging.slnx --no-build

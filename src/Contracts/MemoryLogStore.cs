@@ -6,8 +6,10 @@ namespace Contracts.Abstractions;
 /// Thread-safe store of the newest entries; once it holds its capacity, each new entry drops the
 /// oldest.
 /// </summary>
-public sealed class MemoryLogStore(int capacity = 1000)
+public sealed class MemoryLogStore
 {
+    private const int Capacity = 1000;
+
     private readonly Queue<ILogEvent> _entries = new();
 
     public void Append(ILogEvent logEvent)
@@ -15,7 +17,7 @@ public sealed class MemoryLogStore(int capacity = 1000)
         lock (_entries)
         {
             _entries.Enqueue(logEvent);
-            if (_entries.Count > capacity)
+            if (_entries.Count > Capacity)
                 _entries.Dequeue();
         }
     }

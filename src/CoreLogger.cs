@@ -101,9 +101,9 @@ public sealed class CoreLogger : ICoreLogger
 
         if (context != null)
         {
-            // Public instance properties of the context object become scope keys; a property named
-            // like a context key, such as route, overwrites that key.
-            var properties = context.GetType().GetProperties();
+            // Public instance properties of the context object, indexers aside, become scope keys; a
+            // property named like a context key, such as route, overwrites that key.
+            var properties = context.GetType().GetProperties().Where(prop => prop.GetIndexParameters().Length == 0);
 
             foreach (var prop in properties)
             {

@@ -79,8 +79,9 @@ public class PostgresLoggingSink : ILogEventSink
 
             using var command = new NpgsqlCommand(sql, connection);
             
-            // Standard fields
-            command.Parameters.AddWithValue("timestamp", logEvent.Timestamp.UtcDateTime);
+            // Standard fields; the UTC time goes in as a plain timestamp, so the session time zone
+            // does not shift it.
+            command.Parameters.AddWithValue("timestamp", DateTime.SpecifyKind(logEvent.Timestamp.UtcDateTime, DateTimeKind.Unspecified));
             // Level is stored as its enum name, for example "Warning", which fits the VARCHAR(20)
             // column.
             command.Parameters.AddWithValue("level", logEvent.Level.ToString());

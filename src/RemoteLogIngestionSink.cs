@@ -92,9 +92,10 @@ public sealed class RemoteLogIngestionSink : ILogEventSink, IDisposable
                 // Events are sent one at a time in queue order; a failed send is not retried.
                 await TryPostAsync(payload).ConfigureAwait(false);
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (_shutdown.IsCancellationRequested)
             {
-                // Cancellation from the delay or the send ends the worker.
+                // Shutdown's cancellation, from the delay or the send, ends the worker; a send that
+                // times out is dropped like any other failed send.
                 break;
             }
             catch

@@ -53,7 +53,8 @@ public sealed class PostgreSqlDiagnosticsSink : IDiagnosticsSink, IDisposable
         await using var connection = new NpgsqlConnection(_connectionString);
         await connection.OpenAsync(cancellationToken).ConfigureAwait(false);
         await using var command = new NpgsqlCommand(InsertSql, connection);
-        command.Parameters.AddWithValue("timestamp", logEvent.TimestampUtc);
+        // A plain timestamp, so the session time zone does not shift the UTC time.
+        command.Parameters.AddWithValue("timestamp", DateTime.SpecifyKind(logEvent.TimestampUtc, DateTimeKind.Unspecified));
         command.Parameters.AddWithValue("level", logEvent.Level);
         command.Parameters.AddWithValue("message", logEvent.Message);
         command.Parameters.AddWithValue("message_template", logEvent.MessageTemplate);

@@ -14,7 +14,8 @@ public class CommonLoggerTests
     public async Task AppLog_writes_each_entry_to_memory_file_and_database()
     {
         var file = TempFile();
-        var commonLogger = new CommonLogger(file, ConnectionString);
+        var tokyo = new NpgsqlConnectionStringBuilder(ConnectionString) { Timezone = "Asia/Tokyo" };
+        var commonLogger = new CommonLogger(file, tokyo.ConnectionString);
 
         AppLog.Info("Orders", "placed", props: new Dictionary<string, string> { ["OrderId"] = "42" });
         AppLog.Error("Orders", "failed", new InvalidOperationException("boom"));
@@ -34,9 +35,10 @@ public class CommonLoggerTests
         Assert.Contains(lines, line => line.Contains("[Information] [Orders] placed"));
         Assert.Contains(lines, line => line.Contains("[Error] [Orders] failed System.InvalidOperationException: boom"));
         var rows = await EventuallyAsync(() => QueryAsync(
-                "SELECT level, message, properties->>'OrderId', exception FROM logs WHERE source_context = 'Orders' ORDER BY id"),
+                "SELECT level, message, properties->>'OrderId', exception, timestamp FROM logs WHERE source_context = 'Orders' ORDER BY id"),
             found => found.Count == 2);
-        Assert.Equal(new object?[] { "Information", "placed", "42", null }, rows[0]);
+        Assert.Equal(new object?[] { "Information", "placed", "42", null }, rows[0][..4]);
+        Assert.InRange((DateTime)rows[0][4]!, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
         Assert.Contains("boom", (string)rows[1][3]!);
     }
 
@@ -51,15 +53,19 @@ public class CommonLoggerTests
         using var provider = services.BuildServiceProvider();
         LoggingContext.SetContext("corr-9");
 
-        provider.GetRequiredService<ICoreLoggerFactory>().CreateLogger("Billing").Warn("late", new { InvoiceId = 7 });
+        var logger = provider.GetRequiredService<ICoreLoggerFactory>().CreateLogger("Billing");
+        logger.Warn("late", new { InvoiceId = 7 });
+        // A string has an indexer, which is not read as a property.
+        logger.Info("noted", "text");
 
         LoggingContext.Clear();
         Environment.SetEnvironmentVariable("NexusCore__FilePath", null);
-        var entry = Assert.Single(provider.GetRequiredService<ICommonLogger>().InmemoryLogStore.GetEntries());
+        var entry = provider.GetRequiredService<ICommonLogger>().InmemoryLogStore.GetEntries()[0];
         Assert.Equal(("Billing", "Warning"), (entry.Topic, entry.Level));
         Assert.Equal("corr-9", entry.Properties!["correlation_id"]);
         Assert.Equal("7", entry.Properties["InvoiceId"]);
-        Assert.EndsWith("[Warning] [Billing] late", Assert.Single(await ReadLinesAsync(file, 1)));
+        Assert.Equal("4", provider.GetRequiredService<ICommonLogger>().InmemoryLogStore.GetEntries()[1].Properties!["Length"]);
+        Assert.Contains(await ReadLinesAsync(file, 2), line => line.EndsWith("[Warning] [Billing] late"));
     }
 
     [Fact]

@@ -50,8 +50,10 @@ public class SerilogTests
     [Fact]
     public async Task PostgreSql_sink_writes_rows_to_a_schema_qualified_table()
     {
+        // A session time zone other than UTC must not shift the stored UTC timestamp.
+        var tokyo = new NpgsqlConnectionStringBuilder(ConnectionString) { Timezone = "Asia/Tokyo" };
         using (var logger = SerilogBootstrap.ApplyEnrichers(new LoggerConfiguration(), "Sink.Test")
-                   .WriteTo.PostgreSql(ConnectionString, "public.app_logs")
+                   .WriteTo.PostgreSql(tokyo.ConnectionString, "public.app_logs")
                    .WriteTo.PostgreSql(ConnectionString, "app-logs")
                    .CreateLogger())
         {
@@ -61,8 +63,9 @@ public class SerilogTests
         }
 
         var row = Assert.Single(await QueryAsync(
-            "SELECT message, level, correlation_id, tenant_id, properties->>'Count' FROM public.app_logs"));
-        Assert.Equal(new object?[] { "stored 3", "Warning", "corr-6", "6", "3" }, row);
+            "SELECT message, level, correlation_id, tenant_id, properties->>'Count', timestamp FROM public.app_logs"));
+        Assert.Equal(new object?[] { "stored 3", "Warning", "corr-6", "6", "3" }, row[..5]);
+        Assert.InRange((DateTime)row[5]!, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
         Assert.Null(Assert.Single(await QueryAsync("SELECT to_regclass('public.\"app-logs\"')::text"))[0]);
     }
 
@@ -105,6 +108,13 @@ public class SerilogTests
         Assert.Equal("Remote.Test", body.GetProperty("applicationName").GetString());
         Assert.Equal("sent 5", body.GetProperty("message").GetString());
         Assert.Equal("Error", body.GetProperty("level").GetString());
+
+        // That send is left unanswered past the client timeout; the next event is still sent.
+        var next = listener.GetContextAsync();
+        logger.Information("after timeout");
+        context = await next.WaitAsync(TimeSpan.FromSeconds(15));
+        body = JsonDocument.Parse(await new StreamReader(context.Request.InputStream).ReadToEndAsync()).RootElement;
+        Assert.Equal("after timeout", body.GetProperty("message").GetString());
         context.Response.Close();
     }
 }

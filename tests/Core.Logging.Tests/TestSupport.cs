@@ -36,15 +36,23 @@ internal static class TestSupport
     }
 
     /// <summary>
-    /// Reads until done says yes or five seconds have passed, and returns the last reading.
+    /// Reads until done says yes or five seconds have passed, and returns the last reading. Until
+    /// then a database error, such as a table the first background write has yet to make, is retried.
     /// </summary>
     public static async Task<T> EventuallyAsync<T>(Func<Task<T>> read, Func<T, bool> done)
     {
         for (var attempt = 0; ; attempt++)
         {
-            var value = await read();
-            if (done(value) || attempt == 50)
-                return value;
+            try
+            {
+                var value = await read();
+                if (done(value) || attempt == 50)
+                    return value;
+            }
+            catch (PostgresException) when (attempt < 50)
+            {
+            }
+
             await Task.Delay(100);
         }
     }

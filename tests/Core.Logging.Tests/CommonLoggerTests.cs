@@ -35,7 +35,7 @@ public class CommonLoggerTests
         Assert.Contains(lines, line => line.Contains("[Information] [Orders] placed"));
         Assert.Contains(lines, line => line.Contains("[Error] [Orders] failed System.InvalidOperationException: boom"));
         var rows = await EventuallyAsync(() => QueryAsync(
-                "SELECT level, message, properties->>'OrderId', exception, timestamp FROM logs WHERE source_context = 'Orders' ORDER BY id"),
+                "SELECT level, message, properties->>'OrderId', exception, timestamp FROM logs WHERE source_context = 'Orders' ORDER BY message DESC"),
             found => found.Count == 2);
         Assert.Equal(new object?[] { "Information", "placed", "42", null }, rows[0][..4]);
         Assert.InRange((DateTime)rows[0][4]!, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);

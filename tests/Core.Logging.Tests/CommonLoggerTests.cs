@@ -60,11 +60,12 @@ public class CommonLoggerTests
 
         LoggingContext.Clear();
         Environment.SetEnvironmentVariable("NexusCore__FilePath", null);
-        var entry = provider.GetRequiredService<ICommonLogger>().InmemoryLogStore.GetEntries()[0];
+        var entries = provider.GetRequiredService<ICommonLogger>().InmemoryLogStore.GetEntries();
+        var entry = entries[0];
         Assert.Equal(("Billing", "Warning"), (entry.Topic, entry.Level));
         Assert.Equal("corr-9", entry.Properties!["correlation_id"]);
         Assert.Equal("7", entry.Properties["InvoiceId"]);
-        Assert.Equal("4", provider.GetRequiredService<ICommonLogger>().InmemoryLogStore.GetEntries()[1].Properties!["Length"]);
+        Assert.Equal("4", entries[1].Properties!["Length"]);
         Assert.Contains(await ReadLinesAsync(file, 2), line => line.EndsWith("[Warning] [Billing] late"));
     }
 

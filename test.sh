@@ -10,8 +10,13 @@ if ! compgen -G "/usr/lib/postgresql/*/bin/postgres" >/dev/null; then
 fi
 version=$(ls /usr/lib/postgresql | sort -V | tail -n 1)
 pg_lsclusters -h | grep -q "^$version main" || pg_createcluster "$version" main
-pg_ctlcluster "$version" main status >/dev/null || pg_ctlcluster "$version" main start
 port=$(pg_lsclusters -h | awk -v v="$version" '$1 == v && $2 == "main" { print $3 }')
+# A server killed without a clean shutdown leaves pid and socket lock files behind, and the
+# process they name may still be there or another's, so whether it answers decides the start.
+if ! pg_isready -q -p "$port"; then
+  rm -f "/var/run/postgresql/.s.PGSQL.$port.lock"
+  pg_ctlcluster "$version" main start
+fi
 
 psql_admin() { runuser -u postgres -- psql -p "$port" -v ON_ERROR_STOP=1 -qtAc "$1"; }
 psql_admin "SELECT 1 FROM pg_roles WHERE rolname = 'core_logging'" | grep -q 1 \

@@ -40,7 +40,7 @@ internal sealed class CategoryLoggerProvider : ILoggerProvider
         _textFileSink = new TextFileDiagnosticsSink(commonLogger.DefaultLogFilePath);
         // Every logger writes through this composite, which passes each event to both the text
         // file and PostgreSQL sinks.
-        _sink = new CompositeDiagnosticsSink([(TextFileDiagnosticsSink)_textFileSink, _postgreSqlSink]);
+        _sink = new CompositeDiagnosticsSink([_textFileSink, _postgreSqlSink]);
     }
 
     public ILogger CreateLogger(string categoryName)

@@ -54,7 +54,7 @@ public static class AppLog
     private static void EnsureProvider()
     {
         if (_provider is not null) return;
-        var ci = CommonLogger.Current;
+        var commonLogger = CommonLogger.Current;
         var app = CommonLogger.DefaultApplicationName;
         var env = CommonLogger.DefaultEnvironmentName;
         string? dev = null, remote = null;
@@ -64,6 +64,6 @@ public static class AppLog
             remote = CommonLogger.DefaultRemoteEndpoint;
         }
 
-        _provider = new CategoryLoggerProvider(ci, app, env, dev, remote);
+        _provider = new CategoryLoggerProvider(commonLogger, app, env, dev, remote);
     }
 }

@@ -22,7 +22,7 @@ internal sealed class CategoryLogger(
     IDiagnosticsSink? sink)
     : ILogger
 {
-    public IDisposable? BeginScope<TState>(TState inState) where TState : notnull
+    public IDisposable? BeginScope<TState>(TState state) where TState : notnull
     {
         // The scope carries the fixed identity keys, with topic and source context both set to the
         // category, and the state's key/value pairs; an identity key keeps its value.
@@ -35,7 +35,7 @@ internal sealed class CategoryLogger(
             [AsyncScope.DeviceKey] = devName ?? "",
             [AsyncScope.TopicKey] = category
         };
-        if (inState is IEnumerable<KeyValuePair<string, object?>> pairs)
+        if (state is IEnumerable<KeyValuePair<string, object?>> pairs)
             foreach (var (key, value) in pairs)
                 items.TryAdd(key, value!);
         return AsyncScope.Begin(items);
@@ -48,7 +48,7 @@ internal sealed class CategoryLogger(
         return logLevel != LogLevel.None;
     }
 
-    public void Log<TState>(LogLevel logLevel, EventId eventId, TState inState, Exception? exception,
+    public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception,
         Func<TState, Exception?, string> formatter)
     {
         if (!IsEnabled(logLevel))
@@ -56,7 +56,7 @@ internal sealed class CategoryLogger(
         try
         {
             // Message and MessageTemplate both hold this rendered text.
-            var message = formatter(inState, exception);
+            var message = formatter(state, exception);
             ILogEvent logEvent = new AppDiagnosticsLogEvent
             {
                 TimestampUtc = DateTime.UtcNow,

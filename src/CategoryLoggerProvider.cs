@@ -15,7 +15,7 @@ internal sealed class CategoryLoggerProvider : ILoggerProvider
     private readonly string? _dev;
     private readonly string _env;
     private readonly MemoryLogStore? _inmem;
-    private readonly IConsoleLogger? _iconsole;
+    private readonly IConsoleLogger? _console;
     private readonly InMemoryDiagnosticsSink _inMemorySink = new();
 
     /// <summary>
@@ -35,7 +35,7 @@ internal sealed class CategoryLoggerProvider : ILoggerProvider
         _env = env;
         _dev = dev;
         _inmem = commonLogger.InmemoryLogStore;
-        _iconsole = commonLogger.LoggerWithConsole;
+        _console = commonLogger.LoggerWithConsole;
         _postgreSqlSink = new PostgreSqlDiagnosticsSink(commonLogger.DefaultConnectionString);
         _textFileSink = new TextFileDiagnosticsSink(commonLogger.DefaultLogFilePath);
         // Every logger writes through this composite, which passes each event to both the text
@@ -48,7 +48,7 @@ internal sealed class CategoryLoggerProvider : ILoggerProvider
         // Under concurrency the factory lambda may run more than once, but GetOrAdd keeps only one
         // instance per name.
         return _loggers.GetOrAdd(categoryName,
-            _ => new CategoryLogger(categoryName, _app, _env, _dev, _inmem, _iconsole, _sink));
+            _ => new CategoryLogger(categoryName, _app, _env, _dev, _inmem, _console, _sink));
     }
 
     public void Dispose()

@@ -17,13 +17,11 @@ public sealed class CoreLoggerFactory : ICoreLoggerFactory
 
     public ICoreLogger CreateLogger(string categoryName)
     {
-        var msLogger = _inner.CreateLogger(categoryName);
-        return new CoreLogger(msLogger);
+        return new CoreLogger(_inner.CreateLogger(categoryName));
     }
 
     public ICoreLogger CreateLogger<T>()
     {
-        var msLogger = _inner.CreateLogger<T>();
-        return new CoreLogger(msLogger);
+        return new CoreLogger(_inner.CreateLogger<T>());
     }
 }

@@ -107,8 +107,7 @@ public sealed class RemoteLogIngestionSink : ILogEventSink, IDisposable
 
     private async Task TryPostAsync(AppDiagnosticsLogEvent payload)
     {
-        string target = _options.EndpointUrl.Trim();
-        using var request = new HttpRequestMessage(HttpMethod.Post, target);
+        using var request = new HttpRequestMessage(HttpMethod.Post, _options.EndpointUrl.Trim());
         
         if (!string.IsNullOrWhiteSpace(_options.ApiKey))
         {
